@@ -1,0 +1,86 @@
+using System;
+using System.Data.SqlTypes;
+using System.Globalization;
+using System.Text.RegularExpressions;
+
+using Newtonsoft.Json;
+
+namespace Newtonsoft.Json.Converters {
+    /// <summary>
+    /// Dates travel as Unix milliseconds in string form; reads also take numbers, numeric text and
+    /// date text.
+    /// </summary>
+    internal class JsonDateTimeConverter : DateTimeConverterBase {
+        private const string REGEX_NUMBERIC = "^[+-]?[0-9]+$";
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) {
+            if (reader.TokenType == JsonToken.Null) return null;
+            // Values already parsed as dates by the reader are moved into local time.
+            if (reader.TokenType == JsonToken.Date) return ((DateTime)reader.Value).ToLocalTime();
+
+            try {
+                if (reader.TokenType == JsonToken.Integer) {
+                    var ticks = reader.Value == null ? 0L : (long)reader.Value;
+                    return ToDateTime(ticks);
+                }
+
+                if (reader.TokenType == JsonToken.String) {
+                    var str = reader.Value.ToString();
+
+                    // Blank text reads as the SQL minimum date (1753-01-01), not as null.
+                    if (string.IsNullOrWhiteSpace(str)) return SqlDateTime.MinValue.Value;
+
+                    if (IsNumeric(str)) {
+                        // Numeric text counts as milliseconds, e.g. "1000" is one second after the
+                        // Unix epoch, shown in local time.
+                        var ticks = Convert.ToInt64(str);
+                        return ToDateTime(ticks);
+                    }
+
+                    var date = SqlDateTime.MinValue.Value;
+                    if (DateTime.TryParse(str, CultureInfo.CurrentCulture.DateTimeFormat, DateTimeStyles.AssumeLocal, out date)) return date.ToLocalTime();
+
+                    return date;
+                }
+            } catch (Exception) {
+            } finally {
+            }
+
+            // Any parse failure lands here and gives the SQL minimum date without raising an
+            // error.
+            return SqlDateTime.MinValue.Value;
+        }
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) {
+            long ticks = 0L;
+
+            if (value is DateTime) {
+                var date = (DateTime)value;
+                // Values earlier than the SQL minimum are clamped to it so the output stays in
+                // range for SQL storage.
+                if (date < SqlDateTime.MinValue.Value) date = SqlDateTime.MinValue.Value;
+
+                // A Local or Unspecified value is read as local time; the result is written as
+                // text, e.g. "1000".
+                ticks = new DateTimeOffset(date).ToUnixTimeMilliseconds();
+            } else if (value is DateTimeOffset) {
+                var date = (DateTimeOffset)value;
+                if (date.DateTime < SqlDateTime.MinValue.Value) date = SqlDateTime.MinValue.Value;
+
+                ticks = date.ToUnixTimeMilliseconds();
+            } else throw new Exception("时间格式错误.2");
+
+            writer.WriteValue(ticks.ToString());
+        }
+
+        private bool IsNumeric(string helper) {
+            Regex regex = new Regex(REGEX_NUMBERIC);
+            return regex.IsMatch(helper);
+        }
+
+        private DateTime ToDateTime(long ticks) {
+            var offset = DateTimeOffset.FromUnixTimeMilliseconds(ticks);
+            return offset.ToLocalTime().DateTime;
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using System;
+using System.Text.RegularExpressions;
+
+using Newtonsoft.Json;
+
+namespace Newtonsoft.Json.Converters {
+    public class LongConverter : JsonConverter {
+        /// <summary>
+        /// Accepts decimals too; text matching neither this nor hex makes Convert throw.
+        /// </summary>
+        private const string REGEX_NUMBERIC = "^[+-]?[0-9]+(\\.[0-9]+)?$";
+
+        /// <summary>
+        /// Claims both long and ulong, but reads always return a long.
+        /// </summary>
+        public override bool CanConvert(Type objectType) {
+            var typeName = objectType.FullName.ToUpper();
+
+            switch (typeName) {
+                case "SYSTEM.INT64":
+                case "SYSTEM.UINT64":
+                    return true;
+
+                default:
+                    return false;
+            }
+        }
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) {
+            // Null reads as 0, and blank text does the same.
+            if (reader.TokenType == JsonToken.Null) return 0L;
+
+            var tmpStr = reader.Value.ToString();
+
+            if (string.IsNullOrWhiteSpace(tmpStr)) return 0L;
+            if (IsNumeric(tmpStr)) return Convert.ToInt64(tmpStr);
+            // Text that is not decimal is read as hexadecimal, e.g. "ff" gives 255.
+            return Convert.ToInt64(tmpStr, 16);
+        }
+
+        /// <summary>
+        /// Written as text so JavaScript clients keep every digit of values above 2^53.
+        /// </summary>
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) {
+            writer.WriteValue(value.ToString());
+        }
+
+        private bool IsNumeric(string helper) {
+            Regex regex = new Regex(REGEX_NUMBERIC);
+            return regex.IsMatch(helper);
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using System;
+using System.Data.SqlTypes;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using System.Text.RegularExpressions;
+
+namespace System.Text.Json.Serialization {
+    /// <summary>
+    /// System.Text.Json counterpart of the Newtonsoft date converter; writes Unix milliseconds as
+    /// text.
+    /// </summary>
+    internal class JsonDateTimeConverter : JsonConverter<DateTime> {
+        private const string REGEX_NUMBERIC = "^[+-]?[0-9]+$";
+
+        public override DateTime Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options) {
+            if (reader.TokenType == JsonTokenType.Number) {
+                // GetInt64 throws on a fractional number.
+                long ticks = reader.GetInt64();
+                return ToDateTime(ticks);
+            }
+
+            if (reader.TokenType == JsonTokenType.String) {
+                var tmpStr = reader.GetString();
+
+                if (string.IsNullOrWhiteSpace(tmpStr)) {
+                    // Blank text reads as the SQL minimum date.
+                    return SqlDateTime.MinValue.Value;
+                }
+
+                if (IsNumeric(tmpStr)) {
+                    long ticks = Convert.ToInt64(tmpStr);
+                    return ToDateTime(ticks);
+                }
+
+                // Date text is parsed with the current culture and returned without moving it to
+                // local time.
+                if (DateTime.TryParse(reader.GetString(), out var date)) {
+                    return date;
+                }
+            }
+
+            // Text that fails to parse falls through here and is tried again in ISO 8601 form,
+            // which throws when it is not valid.
+            return reader.GetDateTime();
+        }
+
+        public override void Write(Utf8JsonWriter writer, DateTime value, JsonSerializerOptions options) {
+            long ticks = 0L;
+
+            // Values before the SQL minimum are clamped to it.
+            if (value < SqlDateTime.MinValue.Value) value = SqlDateTime.MinValue.Value;
+
+            ticks = new DateTimeOffset(value).ToUnixTimeMilliseconds();
+            writer.WriteStringValue(ticks.ToString());
+        }
+
+        private bool IsNumeric(string helper) {
+            Regex regex = new Regex(REGEX_NUMBERIC);
+            return regex.IsMatch(helper);
+        }
+
+        private DateTime ToDateTime(long ticks) {
+            var offset = DateTimeOffset.FromUnixTimeMilliseconds(ticks);
+            return offset.ToLocalTime().DateTime;
+        }
+    }
+}
