@@ -14,6 +14,14 @@ namespace Newtonsoft.Json.Converters {
         private const string REGEX_NUMBERIC = "^[+-]?[0-9]+$";
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) {
+            var value = ReadDateTime(reader);
+            // DateTimeOffset members get the same instant back as a DateTimeOffset.
+            if (value is DateTime date && (Nullable.GetUnderlyingType(objectType) ?? objectType) == typeof(DateTimeOffset)) return new DateTimeOffset(date);
+
+            return value;
+        }
+
+        private object ReadDateTime(JsonReader reader) {
             if (reader.TokenType == JsonToken.Null) return null;
             // Values already parsed as dates by the reader are moved into local time.
             if (reader.TokenType == JsonToken.Date) return ((DateTime)reader.Value).ToLocalTime();
@@ -40,7 +48,7 @@ namespace Newtonsoft.Json.Converters {
                     var date = SqlDateTime.MinValue.Value;
                     if (DateTime.TryParse(str, CultureInfo.CurrentCulture.DateTimeFormat, DateTimeStyles.AssumeLocal, out date)) return date.ToLocalTime();
 
-                    return date;
+                    return SqlDateTime.MinValue.Value;
                 }
             } catch (Exception) {
             } finally {

@@ -11,7 +11,7 @@ namespace Newtonsoft.Json.Converters {
         private const string REGEX_NUMBERIC = "^[+-]?[0-9]+(\\.[0-9]+)?$";
 
         /// <summary>
-        /// Claims both long and ulong, but reads always return a long.
+        /// Claims both long and ulong; reads return the member's own type.
         /// </summary>
         public override bool CanConvert(Type objectType) {
             var typeName = objectType.FullName.ToUpper();
@@ -28,14 +28,14 @@ namespace Newtonsoft.Json.Converters {
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) {
             // Null reads as 0, and blank text does the same.
-            if (reader.TokenType == JsonToken.Null) return 0L;
+            if (reader.TokenType == JsonToken.Null) return Convert.ChangeType(0, objectType);
 
             var tmpStr = reader.Value.ToString();
 
-            if (string.IsNullOrWhiteSpace(tmpStr)) return 0L;
-            if (IsNumeric(tmpStr)) return Convert.ToInt64(tmpStr);
+            if (string.IsNullOrWhiteSpace(tmpStr)) return Convert.ChangeType(0, objectType);
+            if (IsNumeric(tmpStr)) return Convert.ChangeType(tmpStr, objectType);
             // Text that is not decimal is read as hexadecimal, e.g. "ff" gives 255.
-            return Convert.ToInt64(tmpStr, 16);
+            return objectType == typeof(ulong) ? Convert.ToUInt64(tmpStr, 16) : Convert.ToInt64(tmpStr, 16);
         }
 
         /// <summary>
