@@ -9,7 +9,8 @@ namespace Newtonsoft.Json.Converters {
     /// </summary>
     public class IPAddressConverter : JsonConverter {
         public override bool CanConvert(Type objectType) {
-            return objectType == typeof(IPAddress);
+            // Subclasses count too: IPAddress.Any, Loopback and the like are of a private one.
+            return typeof(IPAddress).IsAssignableFrom(objectType);
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) {

@@ -29,8 +29,8 @@ namespace Newtonsoft.Json.Converters {
         }
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) {
-            // Expects an object token; JObject.Load throws on null or other tokens.
-            var obj = JObject.Load(reader);
+            // A null token reads as a null endpoint; JObject.Load throws on other non-object tokens.
+            var obj = reader.TokenType == JsonToken.Null ? null : JObject.Load(reader);
             if (obj == null) return null;
 
             var address = obj["Address"]?.ToObject<IPAddress>(serializer);
