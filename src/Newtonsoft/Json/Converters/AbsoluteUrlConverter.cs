@@ -74,9 +74,9 @@ namespace Newtonsoft.Json.Converters {
             // 如果是带 [] 字符的字符串，尝试反序列化后返回
             if (!string.IsNullOrWhiteSpace(relUri) && relUri.StartsWith("[") && relUri.EndsWith("]")) {
                 try {
-                    // Only reached for collection targets; _baseUrl is null here when the
-                    // constructor argument was invalid.
-                    return JsonConvert.DeserializeObject(relUri, targetType, new AbsoluteUrlConverter(_baseUrl.ToString()));
+                    // Only reached for collection targets; a null base (invalid constructor
+                    // argument) is handed on as null, so the links stay unchanged.
+                    return JsonConvert.DeserializeObject(relUri, targetType, new AbsoluteUrlConverter(_baseUrl?.ToString()));
                 } catch {
                     // ignored
                 }
@@ -114,8 +114,9 @@ namespace Newtonsoft.Json.Converters {
             }
             // If List<string>
             if (typeof(IList<string>).IsAssignableFrom(targetType)) {
-                // The list type needs a public parameterless constructor.
-                var list = (IList<string>)Activator.CreateInstance(targetType);
+                // An interface gets a List<string>; a list class needs a public parameterless
+                // constructor.
+                var list = targetType.IsInterface ? new List<string>() : (IList<string>)Activator.CreateInstance(targetType);
 
                 foreach (var tmpValue in arr) {
                     list.Add(tmpValue);
