@@ -30,8 +30,8 @@ namespace Newtonsoft.Json.Serialization {
 
             if (OrderIgnorePropertyNames != null && OrderIgnorePropertyNames.Count > 0) {
                 orderIgnoreContracts.ForEach(p => {
-                    // Properties that are already ignored stay ignored; names are compared after
-                    // camel-casing, matching resolved names.
+                    // Properties that are already ignored stay ignored; names are compared as the
+                    // base resolver gives them: given names as written, member names camel-cased.
                     if (!p.Ignored) p.Ignored = OrderIgnorePropertyNames.Contains(p.PropertyName);
                 });
             }
@@ -69,13 +69,14 @@ namespace Newtonsoft.Json.Serialization {
 
             if (attribute != null && attribute.PropertyName != null) PropertyName = attribute.PropertyName;
             else if (!string.IsNullOrWhiteSpace(name)) PropertyName = name;
-            else PropertyName = member.Name;
+            else PropertyName = ResolvePropertyName(member.Name);
 
-            return ResolvePropertyName(PropertyName);
+            return PropertyName;
         }
 
         private string GetDataMemberName(DataContractAttribute dataContractAttribute, MemberInfo member) {
-            string name = member.Name;
+            // Null when no name is given, so the member name is camel-cased like the base does.
+            string name = null;
 
             DataMemberAttribute dataMemberAttribute;
             // DataMember names count only when the type has a DataContract attribute.
