@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlTypes;
+using System.Globalization;
 using System.Runtime.Serialization;
 
 using Newtonsoft.Json;
@@ -73,9 +74,24 @@ namespace VelraTro.Json.Tests {
         [InlineData("\" \"", 0)]
         [InlineData("\"5\"", 5)]
         [InlineData("\"ff\"", 255)]
+        [InlineData("12.5", 12)]
         public void WebApiSettingsReadLongsAndULongs(string json, long expected) {
             Assert.Equal(expected, Read("{\"id\":" + json + "}").Id);
             Assert.Equal((ulong)expected, Read("{\"big\":" + json + "}").Big);
+        }
+
+        [Fact]
+        public void WebApiSettingsWriteAndReadNegativeNumbersInAnyCulture() {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("sv-SE");
+            try {
+                var json = JsonConvert.SerializeObject(new Order { Id = -12, Created = new DateTime(1960, 1, 1, 0, 0, 0, DateTimeKind.Utc) }, Constant.WebApiSerializerSettings);
+                Assert.StartsWith("{\"id\":\"-12\",\"created\":\"-315619200000\"", json);
+                Assert.Equal(-12, Read(json).Id);
+                Assert.Equal(DateTimeOffset.FromUnixTimeMilliseconds(-315619200000).LocalDateTime, Read(json).Created);
+            } finally {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Theory]

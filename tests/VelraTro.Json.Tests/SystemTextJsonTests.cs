@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlTypes;
+using System.Globalization;
 using System.Text.Json;
 
 using VelraTro.Json;
@@ -61,6 +62,19 @@ namespace VelraTro.Json.Tests {
         public void WebApiOptionsReadDates() {
             Assert.Equal(SqlDateTime.MinValue.Value, JsonSerializer.Deserialize<Order>("{\"created\":\" \"}", Constant.WebApiSerializerOptions).Created);
             Assert.Equal(DateTimeOffset.FromUnixTimeMilliseconds(1000).LocalDateTime, JsonSerializer.Deserialize<Order>("{\"created\":1000}", Constant.WebApiSerializerOptions).Created);
+        }
+
+        [Fact]
+        public void WebApiOptionsWriteAndReadNegativeNumbersInAnyCulture() {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("sv-SE");
+            try {
+                var json = JsonSerializer.Serialize(new Order { Id = -12, Created = new DateTime(1960, 1, 1, 0, 0, 0, DateTimeKind.Utc) }, Constant.WebApiSerializerOptions);
+                Assert.Equal("{\"id\":\"-12\",\"created\":\"-315619200000\",\"active\":false}", json);
+                Assert.Equal(DateTimeOffset.FromUnixTimeMilliseconds(-315619200000).LocalDateTime, JsonSerializer.Deserialize<Order>(json, Constant.WebApiSerializerOptions).Created);
+            } finally {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

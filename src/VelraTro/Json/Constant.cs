@@ -38,17 +38,18 @@ namespace VelraTro.Json {
         public static JsonSerializerOptions WebApiSerializerOptions {
             get {
                 if (_webApiSerializerOptions == null) {
-                    _webApiSerializerOptions = new JsonSerializerOptions {
+                    var options = new JsonSerializerOptions {
                         PropertyNameCaseInsensitive = true,
                         PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
                         Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping
                     };
 
-                    // Converters are added only on the first build; adding after the options have
-                    // been used for serialization throws.
-                    _webApiSerializerOptions.Converters.Add(new System.Text.Json.Serialization.JsonDateTimeConverter());
-                    _webApiSerializerOptions.Converters.Add(new System.Text.Json.Serialization.LongConverter());
-                    _webApiSerializerOptions.Converters.Add(new System.Text.Json.Serialization.BooleanConverter());
+                    // Converters are added before the options are shared, so no other thread uses
+                    // them half-built; adding after they have been used for serialization throws.
+                    options.Converters.Add(new System.Text.Json.Serialization.JsonDateTimeConverter());
+                    options.Converters.Add(new System.Text.Json.Serialization.LongConverter());
+                    options.Converters.Add(new System.Text.Json.Serialization.BooleanConverter());
+                    _webApiSerializerOptions = options;
                 }
 
                 return _webApiSerializerOptions;
@@ -82,7 +83,7 @@ namespace VelraTro.Json {
         public static JsonSerializerSettings WebApiSerializerSettings {
             get {
                 if (_webApiSerializerSettings == null) {
-                    _webApiSerializerSettings = new JsonSerializerSettings {
+                    var settings = new JsonSerializerSettings {
                         ContractResolver = SharedContractResolver,
                         Formatting = Formatting.None,
                         TypeNameHandling = TypeNameHandling.None,
@@ -90,9 +91,10 @@ namespace VelraTro.Json {
                         DateTimeZoneHandling = DateTimeZoneHandling.Local,
                     };
 
-                    _webApiSerializerSettings.Converters.Add(new Newtonsoft.Json.Converters.JsonDateTimeConverter());
-                    _webApiSerializerSettings.Converters.Add(new Newtonsoft.Json.Converters.LongConverter());
-                    _webApiSerializerSettings.Converters.Add(new Newtonsoft.Json.Converters.BooleanConverter());
+                    settings.Converters.Add(new Newtonsoft.Json.Converters.JsonDateTimeConverter());
+                    settings.Converters.Add(new Newtonsoft.Json.Converters.LongConverter());
+                    settings.Converters.Add(new Newtonsoft.Json.Converters.BooleanConverter());
+                    _webApiSerializerSettings = settings;
                 }
 
                 return _webApiSerializerSettings;
@@ -106,7 +108,7 @@ namespace VelraTro.Json {
         public static JsonSerializerSettings OrderSerializerSettings {
             get {
                 if (_orderSerializerSettings == null) {
-                    _orderSerializerSettings = new JsonSerializerSettings {
+                    var settings = new JsonSerializerSettings {
                         ContractResolver = OrderContractResolver.Instance,
                         Formatting = Formatting.None,
                         TypeNameHandling = TypeNameHandling.None,
@@ -116,10 +118,11 @@ namespace VelraTro.Json {
                         DateTimeZoneHandling = DateTimeZoneHandling.Local,
                     };
 
-                    _orderSerializerSettings.Converters.Add(new Newtonsoft.Json.Converters.JsonDateTimeConverter());
+                    settings.Converters.Add(new Newtonsoft.Json.Converters.JsonDateTimeConverter());
                     // No long converter here, so 64-bit numbers stay JSON numbers in sorted
                     // output.
-                    _orderSerializerSettings.Converters.Add(new Newtonsoft.Json.Converters.BooleanConverter());
+                    settings.Converters.Add(new Newtonsoft.Json.Converters.BooleanConverter());
+                    _orderSerializerSettings = settings;
                 }
 
                 return _orderSerializerSettings;
@@ -132,7 +135,7 @@ namespace VelraTro.Json {
         public static JsonSerializerSettings CacheSerializerSettings {
             get {
                 if (_cacheSerializerSettings == null) {
-                    _cacheSerializerSettings = new JsonSerializerSettings {
+                    var settings = new JsonSerializerSettings {
                         ContractResolver = SharedContractResolver,
                         Formatting = Formatting.None,
                         TypeNameHandling = TypeNameHandling.None,
@@ -142,8 +145,9 @@ namespace VelraTro.Json {
                         DateTimeZoneHandling = DateTimeZoneHandling.Local,
                     };
 
-                    _cacheSerializerSettings.Converters.Add(new Newtonsoft.Json.Converters.JsonDateTimeConverter());
-                    _cacheSerializerSettings.Converters.Add(new Newtonsoft.Json.Converters.BooleanConverter());
+                    settings.Converters.Add(new Newtonsoft.Json.Converters.JsonDateTimeConverter());
+                    settings.Converters.Add(new Newtonsoft.Json.Converters.BooleanConverter());
+                    _cacheSerializerSettings = settings;
                 }
 
                 return _cacheSerializerSettings;

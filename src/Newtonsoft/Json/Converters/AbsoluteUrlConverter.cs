@@ -125,8 +125,9 @@ namespace Newtonsoft.Json.Converters {
                 return list;
             }
 
-            // Any other collection type receives a plain string array.
-            return arr;
+            // Any other collection type receives a plain string array when it can hold one, and
+            // otherwise one built from the items, such as a HashSet<string>.
+            return targetType.IsInstanceOfType(arr) ? arr : Activator.CreateInstance(targetType, new object[] { arr });
         }
 
         private void WriteStringValue(JsonWriter writer, string value) {

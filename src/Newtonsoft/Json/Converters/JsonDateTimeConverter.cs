@@ -41,7 +41,7 @@ namespace Newtonsoft.Json.Converters {
                     if (IsNumeric(str)) {
                         // Numeric text counts as milliseconds, e.g. "1000" is one second after the
                         // Unix epoch, shown in local time.
-                        var ticks = Convert.ToInt64(str);
+                        var ticks = Convert.ToInt64(str, CultureInfo.InvariantCulture);
                         return ToDateTime(ticks);
                     }
 
@@ -78,7 +78,7 @@ namespace Newtonsoft.Json.Converters {
                 ticks = date.ToUnixTimeMilliseconds();
             } else throw new Exception("时间格式错误.2");
 
-            writer.WriteValue(ticks.ToString());
+            writer.WriteValue(ticks.ToString(CultureInfo.InvariantCulture));
         }
 
         private bool IsNumeric(string helper) {

@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlTypes;
+using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Text.RegularExpressions;
@@ -28,7 +29,7 @@ namespace System.Text.Json.Serialization {
                 }
 
                 if (IsNumeric(tmpStr)) {
-                    long ticks = Convert.ToInt64(tmpStr);
+                    long ticks = Convert.ToInt64(tmpStr, CultureInfo.InvariantCulture);
                     return ToDateTime(ticks);
                 }
 
@@ -51,7 +52,7 @@ namespace System.Text.Json.Serialization {
             if (value < SqlDateTime.MinValue.Value) value = SqlDateTime.MinValue.Value;
 
             ticks = new DateTimeOffset(value).ToUnixTimeMilliseconds();
-            writer.WriteStringValue(ticks.ToString());
+            writer.WriteStringValue(ticks.ToString(CultureInfo.InvariantCulture));
         }
 
         private bool IsNumeric(string helper) {
