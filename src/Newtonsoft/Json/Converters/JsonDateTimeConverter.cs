@@ -81,9 +81,9 @@ namespace Newtonsoft.Json.Converters {
             writer.WriteValue(ticks.ToString(CultureInfo.InvariantCulture));
         }
 
-        private bool IsNumeric(string helper) {
+        private bool IsNumeric(string value) {
             Regex regex = new Regex(REGEX_NUMBERIC);
-            return regex.IsMatch(helper);
+            return regex.IsMatch(value);
         }
 
         private DateTime ToDateTime(long ticks) {

@@ -47,9 +47,9 @@ namespace Newtonsoft.Json.Converters {
             writer.WriteValue(Convert.ToString(value, CultureInfo.InvariantCulture));
         }
 
-        private bool IsNumeric(string helper) {
+        private bool IsNumeric(string value) {
             Regex regex = new Regex(REGEX_NUMBERIC);
-            return regex.IsMatch(helper);
+            return regex.IsMatch(value);
         }
     }
 }

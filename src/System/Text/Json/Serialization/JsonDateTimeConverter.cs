@@ -55,9 +55,9 @@ namespace System.Text.Json.Serialization {
             writer.WriteStringValue(ticks.ToString(CultureInfo.InvariantCulture));
         }
 
-        private bool IsNumeric(string helper) {
+        private bool IsNumeric(string value) {
             Regex regex = new Regex(REGEX_NUMBERIC);
-            return regex.IsMatch(helper);
+            return regex.IsMatch(value);
         }
 
         private DateTime ToDateTime(long ticks) {

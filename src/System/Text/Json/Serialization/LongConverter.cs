@@ -30,9 +30,9 @@ namespace System.Text.Json.Serialization {
             writer.WriteStringValue(value.ToString(CultureInfo.InvariantCulture));
         }
 
-        private bool IsNumeric(string helper) {
+        private bool IsNumeric(string value) {
             Regex regex = new Regex(REGEX_NUMBERIC);
-            return regex.IsMatch(helper);
+            return regex.IsMatch(value);
         }
     }
 }
