@@ -28,8 +28,8 @@ namespace Newtonsoft.Json.Converters {
 
             try {
                 if (reader.TokenType == JsonToken.Integer) {
-                    var ticks = reader.Value == null ? 0L : (long)reader.Value;
-                    return ToDateTime(ticks);
+                    var milliseconds = reader.Value == null ? 0L : (long)reader.Value;
+                    return ToDateTime(milliseconds);
                 }
 
                 if (reader.TokenType == JsonToken.String) {
@@ -41,8 +41,8 @@ namespace Newtonsoft.Json.Converters {
                     if (IsNumeric(str)) {
                         // Numeric text counts as milliseconds, e.g. "1000" is one second after the
                         // Unix epoch, shown in local time.
-                        var ticks = Convert.ToInt64(str, CultureInfo.InvariantCulture);
-                        return ToDateTime(ticks);
+                        var milliseconds = Convert.ToInt64(str, CultureInfo.InvariantCulture);
+                        return ToDateTime(milliseconds);
                     }
 
                     var date = SqlDateTime.MinValue.Value;
@@ -60,7 +60,7 @@ namespace Newtonsoft.Json.Converters {
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) {
-            long ticks = 0L;
+            long milliseconds = 0L;
 
             if (value is DateTime) {
                 var date = (DateTime)value;
@@ -70,15 +70,15 @@ namespace Newtonsoft.Json.Converters {
 
                 // A Local or Unspecified value is read as local time; the result is written as
                 // text, e.g. "1000".
-                ticks = new DateTimeOffset(date).ToUnixTimeMilliseconds();
+                milliseconds = new DateTimeOffset(date).ToUnixTimeMilliseconds();
             } else if (value is DateTimeOffset) {
                 var date = (DateTimeOffset)value;
                 if (date.DateTime < SqlDateTime.MinValue.Value) date = SqlDateTime.MinValue.Value;
 
-                ticks = date.ToUnixTimeMilliseconds();
+                milliseconds = date.ToUnixTimeMilliseconds();
             } else throw new Exception("时间格式错误.2");
 
-            writer.WriteValue(ticks.ToString(CultureInfo.InvariantCulture));
+            writer.WriteValue(milliseconds.ToString(CultureInfo.InvariantCulture));
         }
 
         private bool IsNumeric(string value) {
@@ -86,8 +86,8 @@ namespace Newtonsoft.Json.Converters {
             return regex.IsMatch(value);
         }
 
-        private DateTime ToDateTime(long ticks) {
-            var offset = DateTimeOffset.FromUnixTimeMilliseconds(ticks);
+        private DateTime ToDateTime(long milliseconds) {
+            var offset = DateTimeOffset.FromUnixTimeMilliseconds(milliseconds);
             return offset.ToLocalTime().DateTime;
         }
     }

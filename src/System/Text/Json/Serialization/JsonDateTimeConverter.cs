@@ -16,8 +16,8 @@ namespace System.Text.Json.Serialization {
         public override DateTime Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options) {
             if (reader.TokenType == JsonTokenType.Number) {
                 // GetInt64 throws on a fractional number.
-                long ticks = reader.GetInt64();
-                return ToDateTime(ticks);
+                long milliseconds = reader.GetInt64();
+                return ToDateTime(milliseconds);
             }
 
             if (reader.TokenType == JsonTokenType.String) {
@@ -29,8 +29,8 @@ namespace System.Text.Json.Serialization {
                 }
 
                 if (IsNumeric(tmpStr)) {
-                    long ticks = Convert.ToInt64(tmpStr, CultureInfo.InvariantCulture);
-                    return ToDateTime(ticks);
+                    long milliseconds = Convert.ToInt64(tmpStr, CultureInfo.InvariantCulture);
+                    return ToDateTime(milliseconds);
                 }
 
                 // Date text is parsed with the current culture and returned without moving it to
@@ -46,13 +46,13 @@ namespace System.Text.Json.Serialization {
         }
 
         public override void Write(Utf8JsonWriter writer, DateTime value, JsonSerializerOptions options) {
-            long ticks = 0L;
+            long milliseconds = 0L;
 
             // Values before the SQL minimum are clamped to it.
             if (value < SqlDateTime.MinValue.Value) value = SqlDateTime.MinValue.Value;
 
-            ticks = new DateTimeOffset(value).ToUnixTimeMilliseconds();
-            writer.WriteStringValue(ticks.ToString(CultureInfo.InvariantCulture));
+            milliseconds = new DateTimeOffset(value).ToUnixTimeMilliseconds();
+            writer.WriteStringValue(milliseconds.ToString(CultureInfo.InvariantCulture));
         }
 
         private bool IsNumeric(string value) {
@@ -60,8 +60,8 @@ namespace System.Text.Json.Serialization {
             return regex.IsMatch(value);
         }
 
-        private DateTime ToDateTime(long ticks) {
-            var offset = DateTimeOffset.FromUnixTimeMilliseconds(ticks);
+        private DateTime ToDateTime(long milliseconds) {
+            var offset = DateTimeOffset.FromUnixTimeMilliseconds(milliseconds);
             return offset.ToLocalTime().DateTime;
         }
     }
