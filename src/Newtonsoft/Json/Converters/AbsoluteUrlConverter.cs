@@ -144,7 +144,7 @@ namespace Newtonsoft.Json.Converters {
             }
 
             // Falls back to a single value when the text is not a valid string array.
-            writer.WriteValue(ImageAbsolute(value));
+            writer.WriteValue(AbsoluteUri(value));
         }
 
         private void WriteCollection(JsonWriter writer, IEnumerable<string> collection) {
@@ -153,14 +153,14 @@ namespace Newtonsoft.Json.Converters {
             if (collection != null) {
                 // Blank items are skipped, so the written array can be shorter than the input.
                 foreach (var tmpValue in collection.Where(i => !string.IsNullOrWhiteSpace(i))) {
-                    writer.WriteValue(ImageAbsolute(tmpValue));
+                    writer.WriteValue(AbsoluteUri(tmpValue));
                 }
             }
 
             writer.WriteEndArray();
         }
 
-        private string ImageAbsolute(string relativeUrl) {
+        private string AbsoluteUri(string relativeUrl) {
             if (_baseUrl != null && !string.IsNullOrWhiteSpace(relativeUrl)) {
                 // Trailing slashes, backslashes, spaces and full-width spaces are removed first;
                 // an already absolute link keeps its own host.
