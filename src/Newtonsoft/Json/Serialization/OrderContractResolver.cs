@@ -21,22 +21,22 @@ namespace Newtonsoft.Json.Serialization {
         protected override IList<JsonProperty> CreateProperties(Type type, MemberSerialization memberSerialization) {
             var OrderIgnorePropertyNames = GetOrderIgnorePropertyNames(type);
 
-            var orderIgnoreContracts = base.CreateProperties(type, memberSerialization).OrderBy(p => p.PropertyName).ToList();
+            var properties = base.CreateProperties(type, memberSerialization).OrderBy(p => p.PropertyName).ToList();
 
-            var count = orderIgnoreContracts.Count;
+            var count = properties.Count;
             // OrderBy is stable, so properties without Order keep their name order and go after
             // every property with an Order lower than the property count.
-            orderIgnoreContracts = orderIgnoreContracts.OrderBy(p => p.Order ?? count).ToList();
+            properties = properties.OrderBy(p => p.Order ?? count).ToList();
 
             if (OrderIgnorePropertyNames != null && OrderIgnorePropertyNames.Count > 0) {
-                orderIgnoreContracts.ForEach(p => {
+                properties.ForEach(p => {
                     // Properties that are already ignored stay ignored; names are compared as the
                     // base resolver gives them: given names as written, member names camel-cased.
                     if (!p.Ignored) p.Ignored = OrderIgnorePropertyNames.Contains(p.PropertyName);
                 });
             }
 
-            return orderIgnoreContracts;
+            return properties;
         }
 
         private IList<string> GetOrderIgnorePropertyNames(Type type) {
