@@ -45,13 +45,11 @@ namespace Newtonsoft.Json.Converters {
                         return ToDateTime(milliseconds);
                     }
 
-                    var date = SqlDateTime.MinValue.Value;
-                    if (DateTime.TryParse(str, CultureInfo.CurrentCulture.DateTimeFormat, DateTimeStyles.AssumeLocal, out date)) return date.ToLocalTime();
+                    if (DateTime.TryParse(str, CultureInfo.CurrentCulture.DateTimeFormat, DateTimeStyles.AssumeLocal, out var date)) return date.ToLocalTime();
 
                     return SqlDateTime.MinValue.Value;
                 }
             } catch (Exception) {
-            } finally {
             }
 
             // Any parse failure lands here and gives the SQL minimum date without raising an

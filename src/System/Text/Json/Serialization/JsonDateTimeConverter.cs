@@ -46,12 +46,10 @@ namespace System.Text.Json.Serialization {
         }
 
         public override void Write(Utf8JsonWriter writer, DateTime value, JsonSerializerOptions options) {
-            long milliseconds = 0L;
-
             // Values before the SQL minimum are clamped to it.
             if (value < SqlDateTime.MinValue.Value) value = SqlDateTime.MinValue.Value;
 
-            milliseconds = new DateTimeOffset(value).ToUnixTimeMilliseconds();
+            var milliseconds = new DateTimeOffset(value).ToUnixTimeMilliseconds();
             writer.WriteStringValue(milliseconds.ToString(CultureInfo.InvariantCulture));
         }
 
